@@ -214,8 +214,8 @@ namespace BrivaVo.Common
         /// <returns>正しければtrue </returns>
         public virtual bool IsCorrectMachineID()
         {
-            // The pattern is anchored at the start only, so AB-12-XYZ1234 matches and so does
-            // AB-12-XYZ1234X. A null MachineID makes Regex.Match throw ArgumentNullException.
+            // The pattern is anchored at both ends, so AB-12-XYZ1234 matches and AB-12-XYZ1234X
+            // does not. A null MachineID makes Regex.Match throw ArgumentNullException.
             if (System.Text.RegularExpressions.Regex.Match(MachineID, _machineidpattern).Success)
                 return true;
 
@@ -340,7 +340,7 @@ namespace BrivaVo.Common
         /// <summary>
         /// MachineIDパターン
         /// </summary>
-        private static readonly string _machineidpattern = "(?<model>^[a-zA-Z0-9]+[-_]{1}[a-zA-Z0-9]+)[-_]{1}(?<serial>[a-zA-Z0-9]{3}[0-9]{4})";
+        private static readonly string _machineidpattern = "(?<model>^[a-zA-Z0-9]+[-_]{1}[a-zA-Z0-9]+)[-_]{1}(?<serial>[a-zA-Z0-9]{3}[0-9]{4})$";
 
     }
 }

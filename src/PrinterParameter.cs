@@ -227,7 +227,7 @@ namespace BrivaVo.Common
                     DataType = "TEXT",
                     Data = "{}"
                 });
-                CreateData.Invoke(PRINTER_PARAMETER_TABLE, resourceList1);
+                CreateData.Invoke(PRINTER_PARAMETER_TABLE, resourceList1).Wait();
                 return;
             }
 

@@ -29,7 +29,7 @@ namespace Stubs
             return Task.FromResult(true);
         }
 
-        public Task<bool> CreateData(string title, ResourceList resourceLists)
+        public virtual Task<bool> CreateData(string title, ResourceList resourceLists)
         {
             if (!_tables.TryGetValue(title, out var rows))
                 return Task.FromResult(false);

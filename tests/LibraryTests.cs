@@ -42,6 +42,15 @@ namespace BrivaVo.Common.Tests
             protected override void UpdateDisplayStatus() => Log.Add("display");
         }
 
+        private class SlowCreateStore : MemoryResourceAccessor
+        {
+            public override async Task<bool> CreateData(string title, ResourceList resourceLists)
+            {
+                await Task.Delay(100);
+                return await base.CreateData(title, resourceLists);
+            }
+        }
+
         private class Named : NotificationObject
         {
             public string Name { get; set; } = string.Empty;
@@ -69,6 +78,12 @@ namespace BrivaVo.Common.Tests
             var other = new PrinterParameter(() => "CD-34-XYZ5678", store);
             other.Initialize();
             Assert.Equal("{}", other.GetParameterJsonString());
+
+            var slow = new SlowCreateStore();
+            var early = new PrinterParameter(() => Id, slow);
+            early.Initialize();
+            early.SetParameter(Change("speed", 3));
+            Assert.Equal("{\"speed\":3}", RowText(slow, Id));
         }
 
         [Fact]
@@ -153,6 +168,7 @@ namespace BrivaVo.Common.Tests
             var printer = new TestPrinter(Id, store);
             Assert.True(printer.IsCorrectMachineID());
             Assert.False(new TestPrinter("AB12-XYZ1234", store).IsCorrectMachineID());
+            Assert.False(new TestPrinter(Id + "X", store).IsCorrectMachineID());
             Assert.False(printer.IsValidModel("model", "1.0"));
 
             var answer = new TaskCompletionSource<(bool, JObject)>();
