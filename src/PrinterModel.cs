@@ -275,11 +275,11 @@ namespace BrivaVo.Common
         /// コンストラクタ
         /// </summary>
         /// <param name="machineID">MachineID</param>
-        /// <param name="_0">クラウドへの送信関数</param>
+        /// <param name="sendToCloud">クラウドへの送信関数</param>
         /// <param name="accessor">リソースアクセス関数</param>
-        /// <param name="_1">PrivateResourceへの送信関数</param>
-        /// <param name="_2">PrivateResourceへのリクエスト関数</param>
-        public PrinterModel(string machineID, Func<SocketCommand, bool> _0, ILocalResourceAccessor accessor, Func<JObject, Task<bool>> _1, Func<JObject, Task<JObject?>> _2)
+        /// <param name="sendToPrivateResource">PrivateResourceへの送信関数</param>
+        /// <param name="requestToPrivateResource">PrivateResourceへのリクエスト関数</param>
+        public PrinterModel(string machineID, Func<SocketCommand, bool> sendToCloud, ILocalResourceAccessor accessor, Func<JObject, Task<bool>> sendToPrivateResource, Func<JObject, Task<JObject?>> requestToPrivateResource)
         {
             // Parameter gets a lambda, so MachineID is read each time the store is touched rather
             // than once here.
