@@ -161,16 +161,16 @@ namespace BrivaVo.Common
         /// </summary>
         public void Initialize()
         {
-            var resourceList1 = new ResourceList();
-            resourceList1.Data.Add(new ResourceList.Resource()
+            var primaryResourceList = new ResourceList();
+            primaryResourceList.Data.Add(new ResourceList.Resource()
             {
                 Title = MACHINEID_COLUMN,
                 DataType = "TEXT",
                 Data = string.Empty
             });
 
-            var resourceList2 = new ResourceList();
-            resourceList2.Data.Add(new ResourceList.Resource()
+            var columnResourceList = new ResourceList();
+            columnResourceList.Data.Add(new ResourceList.Resource()
             {
                 Title = PARAMETER_COLUMN,
                 DataType = "TEXT",
@@ -179,7 +179,7 @@ namespace BrivaVo.Common
 
             // Blocks on the store. A false result skips loading, yet the flag below is still set,
             // so later changes are saved.
-            if (InitializeResource.Invoke(PRINTER_PARAMETER_TABLE, resourceList1, resourceList2).Result)
+            if (InitializeResource.Invoke(PRINTER_PARAMETER_TABLE, primaryResourceList, columnResourceList).Result)
             {
                 LoadParameter();
             }
@@ -214,20 +214,20 @@ namespace BrivaVo.Common
             // When no row exists, one holding {} is created and nothing is loaded.
             if(prmlist.Count == 0)
             {
-                var resourceList1 = new ResourceList();
-                resourceList1.Data.Add(new ResourceList.Resource()
+                var newRowResourceList = new ResourceList();
+                newRowResourceList.Data.Add(new ResourceList.Resource()
                 {
                     Title = MACHINEID_COLUMN,
                     DataType = "TEXT",
                     Data = MachineID()
                 });
-                resourceList1.Data.Add(new ResourceList.Resource()
+                newRowResourceList.Data.Add(new ResourceList.Resource()
                 {
                     Title = PARAMETER_COLUMN,
                     DataType = "TEXT",
                     Data = "{}"
                 });
-                CreateData.Invoke(PRINTER_PARAMETER_TABLE, resourceList1).Wait();
+                CreateData.Invoke(PRINTER_PARAMETER_TABLE, newRowResourceList).Wait();
                 return;
             }
 
