@@ -87,16 +87,16 @@ namespace BrivaVo.Common
         {
             // The key's string form becomes both ChangedParameterModel.Key and the PropertyChanged
             // name.
-            var changedparams = key.ToString() ?? throw new System.IO.InvalidDataException();
+            var keyName = key.ToString() ?? throw new System.IO.InvalidDataException();
             var param = new ChangedParameterModel();
-            param.Key = changedparams;
+            param.Key = keyName;
             param.Value = value;
             param.ChangeDatetime = datetime;
 
             // JSON listeners run before PropertyChanged handlers, and those handlers include the
             // store save in PrinterParameter.
             NotifyAction?.Invoke(JsonParser.FromObject<JObject>(param) ?? new JObject());
-            RaisePropertyChanged((string)changedparams);
+            RaisePropertyChanged(keyName);
         }
 
         /// <summary>
