@@ -69,8 +69,7 @@ namespace BrivaVo.Common.Utility
             // A value already of type T is returned as the same instance, not a copy.
             if(value is T)
             {
-                T castvalue = (T)value;
-                return castvalue;
+                return (T)value;
             }
 
             if(value is string json && json.IsJson<T>())
